@@ -1,0 +1,102 @@
+using System;
+using System.Linq;
+using Ralviro.Crm.Services.CrmData3;
+
+namespace Ralviro.Crm.DynamicEntity
+{
+  /// <summary>
+  /// Shared helpers for the lookup, owner and customer fields, which all hold their value as a
+  /// CrmReference.
+  /// </summary>
+  internal static class CrmReferenceField
+  {
+    /// <summary>
+    /// Sets the reference.
+    /// </summary>
+    /// <param name="reference">The reference to untypedValue.</param>
+    /// <param name="typedValue">The untypedValue.</param>
+    internal static void SetReference(CrmReference reference, CrmReference typedValue)
+    {
+      // Any of a null reference, IsNull or IsNullSpecified counts as null, so a reference that
+      // only has IsNullSpecified set is cleared here too.
+      var isNull = (typedValue == null) || typedValue.IsNull || typedValue.IsNullSpecified;
+
+      reference.IsNull = isNull;
+      reference.IsNullSpecified = isNull;
+      // On null, the Guid, name and type are all reset so that no earlier value survives under a
+      // null flag.
+      reference.Value = isNull ? Guid.Empty : typedValue.Value;
+      reference.name = isNull ? null : typedValue.name;
+      reference.type = isNull ? null : typedValue.type;
+    }
+
+    /// <summary>
+    /// Tries to parse the given untypedValue.
+    /// </summary>
+    /// <param name="field">The field.</param>
+    /// <param name="value">The untypedValue.</param>
+    /// <param name="validTypes">The valid types.</param>
+    /// <param name="result">The result.</param>
+    /// <returns></returns>
+    internal static CrmPropertyException TryParse(CrmField field, object value, string[] validTypes, out CrmReference result)
+    {
+      result = null;
+
+      CrmReference typed;
+
+      // Null passes through as a null result with no error; the required check is up to the
+      // caller.
+      if (value == null)
+      {
+        typed = null;
+      }
+      else if (value is CrmReference)
+      {
+        typed = value as CrmReference;
+      }
+      else if (value is CrmLookupField)
+      {
+        typed = (value as CrmLookupField).TypedValue;
+      }
+      else if (value is CrmOwnerField)
+      {
+        typed = (value as CrmOwnerField).TypedValue;
+      }
+      else if (value is CrmCustomerField)
+      {
+        typed = (value as CrmCustomerField).TypedValue;
+      }
+      else
+      {
+        return CrmPropertyException.UnsupportedType(field, value);
+      }
+
+      // The type check only runs on a non-null reference; a null TypedValue from a field passes as
+      // null.
+      if (typed != null)
+      {
+        // Lookup, Owner or Customer.
+        if ((validTypes == null) || (validTypes.Length == 0))
+        {
+          return CrmPropertyException.UnsupportedEntityReference(field, typed.type, validTypes);
+        }
+
+        foreach (var validType in validTypes)
+        {
+          // The match is exact and case-sensitive; for example "systemuser" passes when listed but
+          // "SystemUser" does not.
+          if (typed.type == validType)
+          {
+            result = typed;
+            return null;
+          }
+        }
+
+        return CrmPropertyException.UnsupportedEntityReference(field, typed.type, validTypes);
+      }
+
+      result = typed;
+      return null;
+    }
+  } // CrmReferenceField
+} // Ralviro.Crm.DynamicEntity

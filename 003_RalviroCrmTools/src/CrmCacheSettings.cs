@@ -1,0 +1,17 @@
+using System;
+using System.IO;
+
+namespace Ralviro.Crm.Tools
+{
+    internal static class CrmCacheSettings
+    {
+        public static string CommonApplicationDataPath
+        {
+            get
+            {
+                string cacheDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Ralviro\Crm\Cache");
+                return cacheDir;
+            }
+        }
+    }
+}
