@@ -15,7 +15,7 @@ namespace Ralviro.Crm.Tools
 
         public CrmLogonSettingsCollection()
         {
-            _root = Registry.CurrentUser.CreateSubKey(@"Software\Ralviro\Crm Logon Settings");
+            _root = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Ralviro\Crm Logon Settings");
             _regHelper = new RegistryHelper(_root);
 
             string lastProfileName = _regHelper.GetString("Current Profile");

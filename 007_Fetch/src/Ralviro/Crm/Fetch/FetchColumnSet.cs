@@ -2,14 +2,8 @@ using System;
 using System.Xml;
 using System.Collections.Specialized;
 
-namespace ralviro.CRM.Fetch
+namespace Ralviro.Crm.Fetch
 {
-	public enum FetchAggregate
-	{
-		None,
-		Count
-	}
-
 	/// <summary>
 	/// Columns to emit for an entity. AllColumns takes precedence, so the Columns list is ignored
 	/// while it is set.

@@ -1,6 +1,6 @@
 using System.Xml;
 
-namespace ralviro.CRM.Fetch
+namespace Ralviro.Crm.Fetch
 {
 	/// <summary>
 	/// Represents a fetchxml entity element.

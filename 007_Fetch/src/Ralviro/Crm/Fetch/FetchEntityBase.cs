@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using System.Collections.Specialized;
 
-namespace ralviro.CRM.Fetch
+namespace Ralviro.Crm.Fetch
 {
 	/// <summary>
 	/// Shared content of the entity and link-entity elements: columns, orders, one filter and

@@ -1,15 +1,7 @@
 using System.Xml;
 
-namespace ralviro.CRM.Fetch
+namespace Ralviro.Crm.Fetch
 {
-	/// <summary>
-	/// And is the default and is written without a type attribute.
-	/// </summary>
-	public enum FetchFilterType
-	{
-		And,
-		Or
-	}
 	/// <summary>
 	/// Represents a fetchxml filter.
 	/// </summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 
-namespace ralviro.CRM.Fetch
+namespace Ralviro.Crm.Fetch
 {
 	public class FetchFilterCollection : CollectionBase 
 	{  

@@ -1,16 +1,8 @@
 using System;
 using System.Xml;
 
-namespace ralviro.CRM.Fetch
+namespace Ralviro.Crm.Fetch
 {
-	public enum FetchLinkType
-	{
-		Default,
-		Natural,
-		Inner,
-		Outer
-	}
-
 	/// <summary>
 	/// A linked entity. It writes name, then from, to and alias where set, then link-type, then the
 	/// shared child elements.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 
-namespace ralviro.CRM.Fetch
+namespace Ralviro.Crm.Fetch
 {
 	/// <summary>
 	/// Typed list of linked entities, written in list order after the parent's filter. Add returns

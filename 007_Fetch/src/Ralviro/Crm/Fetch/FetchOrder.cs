@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 
-namespace ralviro.CRM.Fetch
+namespace Ralviro.Crm.Fetch
 {
 	/// <summary>
 	/// One sort attribute, ascending unless Descending is set.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 
-namespace ralviro.CRM.Fetch
+namespace Ralviro.Crm.Fetch
 {
 	/// <summary>
 	/// Typed list of sort orders, written in list order before the filter. Add returns the new

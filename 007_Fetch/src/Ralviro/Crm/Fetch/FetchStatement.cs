@@ -1,6 +1,6 @@
 using System.Xml;
 
-namespace ralviro.CRM.Fetch
+namespace Ralviro.Crm.Fetch
 {
 	public class FetchStatement
 	{

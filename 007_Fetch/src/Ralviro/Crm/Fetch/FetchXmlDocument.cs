@@ -1,6 +1,6 @@
 using System.Xml;
 
-namespace ralviro.CRM.Fetch
+namespace Ralviro.Crm.Fetch
 {
 	/// <summary>
 	/// Owns the document and the fetch root that every part of a statement attaches to.
