@@ -158,12 +158,11 @@ namespace Ralviro.Crm.DynamicEntity
             {
                 bool? x = TypedValue;
 
-                // A change between null and non-null counts as modified; two nulls fall through
-                // and also return true.
+                // A change between null and non-null counts as modified; two nulls do not.
                 if (_initialValue.HasValue != x.HasValue)
                     return true;
 
-                if (_initialValue.HasValue && _initialValue.Value == x.Value)
+                if (!_initialValue.HasValue || _initialValue.Value == x.Value)
                     return false;
 
                 return true;

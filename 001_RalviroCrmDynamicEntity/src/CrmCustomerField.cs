@@ -42,10 +42,10 @@ namespace Ralviro.Crm.DynamicEntity
             : base(metadata, property)
         {
             _property = property;
-            // Runs before the snapshot here, so _initialValue follows the filled-in Customer,
-            // unlike the order used in CrmBooleanField.
+            // Runs before the snapshot here, unlike the order used in CrmBooleanField. The snapshot
+            // is a copy, since the setter changes the property's Customer in place.
             InitializeValue();
-            _initialValue = TypedValue;
+            _initialValue = CrmReferenceField.Copy(TypedValue);
         }
 
         void InitializeValue()

@@ -145,7 +145,7 @@ namespace Ralviro.Crm.DynamicEntity
                 if (_initialValue.HasValue != x.HasValue)
                     return true;
 
-                if (_initialValue.HasValue && _initialValue.Value == x.Value)
+                if (!_initialValue.HasValue || _initialValue.Value == x.Value)
                     return false;
 
                 return true;

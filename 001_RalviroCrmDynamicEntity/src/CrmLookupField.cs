@@ -23,8 +23,8 @@ namespace Ralviro.Crm.DynamicEntity
         {
             _property = property;
             InitializeValue();
-            // Holds the same Lookup instance as the property, not a copy.
-            _initialValue = this.TypedValue;
+            // Holds a copy, since the setter changes the property's Lookup in place.
+            _initialValue = CrmReferenceField.Copy(this.TypedValue);
         }
 
         private void InitializeValue()

@@ -45,7 +45,8 @@ namespace Ralviro.Crm.DynamicEntity
 
       InitializeValue();
 
-      _initialValue = TypedValue;
+      // A copy, since the setter changes the property's Owner in place.
+      _initialValue = CrmReferenceField.Copy(TypedValue);
     }
 
     #endregion
@@ -107,8 +108,7 @@ namespace Ralviro.Crm.DynamicEntity
           throw exception;
         }
 
-        // The existing Owner instance is changed in place, not replaced, so _initialValue may be
-        // the same object.
+        // The existing Owner instance is changed in place, not replaced.
         CrmReferenceField.SetReference(_property.Value, result);
       }
     }
@@ -149,8 +149,6 @@ namespace Ralviro.Crm.DynamicEntity
         }
         else
         {
-          // If _initialValue refers to the same Owner object that SetReference changes in place,
-          // this comparison sees no difference.
           return ((value.type != _initialValue.type) || (value.Value != _initialValue.Value));
         }
       }

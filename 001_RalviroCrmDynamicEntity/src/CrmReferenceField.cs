@@ -31,6 +31,18 @@ namespace Ralviro.Crm.DynamicEntity
     }
 
     /// <summary>
+    /// Copies a reference into a new object of its type, or returns null for null.
+    /// </summary>
+    internal static T Copy<T>(T reference) where T : CrmReference, new()
+    {
+      if (reference == null)
+        return null;
+      var copy = new T();
+      SetReference(copy, reference);
+      return copy;
+    }
+
+    /// <summary>
     /// Tries to parse the given untypedValue.
     /// </summary>
     /// <param name="field">The field.</param>

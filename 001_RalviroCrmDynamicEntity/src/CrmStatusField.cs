@@ -133,7 +133,7 @@ namespace Ralviro.Crm.DynamicEntity
                 if (_initialValue.HasValue != x.HasValue)
                     return true;
 
-                if (_initialValue.HasValue && _initialValue.Value == x.Value)
+                if (!_initialValue.HasValue || _initialValue.Value == x.Value)
                     return false;
 
                 return true;
