@@ -52,6 +52,7 @@ namespace Ralviro.Tests
             share.Precision = 1;
             var industry = Attribute<PicklistAttributeMetadata>("industrycode", AttributeType.Picklist, "Industry");
             industry.Options = Options("Retail", "Services");
+            industry.RequiredLevel = AttributeRequiredLevel.Required;
             var email = Attribute<PicklistAttributeMetadata>("donotemail", AttributeType.Boolean, "Do not E-mail");
             email.Options = new[] { new Option { OptionValue = 0, Description = "Allow" }, new Option { OptionValue = 1, Description = "Do Not Allow" } };
             var status = Attribute<StatusAttributeMetadata>("statuscode", AttributeType.Status, "Status Reason");

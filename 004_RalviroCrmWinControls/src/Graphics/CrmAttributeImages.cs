@@ -49,7 +49,7 @@ namespace Ralviro.Crm.WinControls.Graphics
 					return AttributeImages.status;
 				case AttributeType.String:
 					return AttributeImages._string;
-				case AttributeType.Uniqueidentifier:
+				case AttributeType.UniqueIdentifier:
 					return AttributeImages.uniqueidentifier;
 				default:
 					return AttributeImages.unknown;

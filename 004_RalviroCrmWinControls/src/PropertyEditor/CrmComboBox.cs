@@ -76,10 +76,10 @@ namespace Ralviro.Crm.WinControls.PropertyEditor
 
       switch (_field.Metadata.Type)
       {
-        case AttributeType.BooleanType:
+        case AttributeType.Boolean:
           InitializeBoolean();
           break;
-        case AttributeType.PicklistType:
+        case AttributeType.Picklist:
           InitializePicklist();
           break;
         case AttributeType.State:
@@ -161,8 +161,8 @@ namespace Ralviro.Crm.WinControls.PropertyEditor
     {
       switch (attributeMetadata.Type)
       {
-        case AttributeType.BooleanType:
-        case AttributeType.PicklistType:
+        case AttributeType.Boolean:
+        case AttributeType.Picklist:
         case AttributeType.State:
         case AttributeType.Status:
           return;

@@ -78,10 +78,10 @@ namespace Ralviro.Crm.WinControls.PropertyEditor
       Text = _field.FormattedValue;
       switch (_field.Metadata.Type)
       {
-        case AttributeType.DecimalType:
-        case AttributeType.DoubleType:
-        case AttributeType.IntegerType:
-        case AttributeType.MoneyType:
+        case AttributeType.Decimal:
+        case AttributeType.Float:
+        case AttributeType.Integer:
+        case AttributeType.Money:
           // Numeric and money values are right-aligned; every other allowed type keeps the default
           // alignment.
           TextAlign = HorizontalAlignment.Right;
@@ -103,13 +103,13 @@ namespace Ralviro.Crm.WinControls.PropertyEditor
     {
       switch (attributeMetadata.Type)
       {
-        case AttributeType.DecimalType:
-        case AttributeType.DoubleType:
-        case AttributeType.IntegerType:
-        case AttributeType.MoneyType:
+        case AttributeType.Decimal:
+        case AttributeType.Float:
+        case AttributeType.Integer:
+        case AttributeType.Money:
         case AttributeType.State:
         case AttributeType.Status:
-        case AttributeType.StringType:
+        case AttributeType.String:
           return;
       }
       throw new ArgumentException("The attribute " + attributeMetadata.Name + " cannot be used in a CrmTextBox.");

@@ -5,7 +5,6 @@ using Ralviro.Crm.Metadata;
 using Ralviro.Crm.Services.CrmData3;
 using Ralviro.Crm.Services.CrmMetadata3;
 using Ralviro.Crm.Fetch;
-using Ralviro.Crm.Services.CrmCommon3;
 using System.Drawing;
 using Ralviro.Crm.Customization.Views;
 
