@@ -206,12 +206,42 @@ namespace Ralviro.Tests
         }
 
         [Fact]
+        public void ListViewControlSortsSignedNumbersByTheCurrentViewOnly()
+        {
+            var service = new CrmService();
+            foreach (int n in new[] { 5, -3, 10, -20, 7, 0, -1 })
+            {
+                service.Create(new DynamicEntity { Name = "account", Properties = new Property[] {
+                    new KeyProperty { Name = "accountid", Value = new Key { Value = Guid.NewGuid() } },
+                    new CrmNumberProperty { Name = "numberofemployees", Value = new CrmNumber { Value = n } } } });
+            }
+            var list = new ClickableListViewControl();
+            list.CreateControl();
+            list.SetView(service, _metadata.Entities["account"], new CrmView("<fetch><entity name=\"account\"><attribute name=\"name\" /></entity></fetch>",
+                "<grid><row><cell name=\"name\" width=\"100\" /></row></grid>"));
+            list.SetView(service, _metadata.Entities["account"], AccountView());
+
+            list.ClickColumn(2);
+            Assert.Equal(new[] { "-20", "-3", "-1", "0", "5", "7", "10" }, Column(list, 2));
+            list.ClickColumn(2);
+            Assert.Equal(new[] { "10", "7", "5", "0", "-1", "-3", "-20" }, Column(list, 2));
+        }
+
+        private static void ClickHeader(DataGrid grid, int column)
+        {
+            Point header = Enumerable.Range(0, grid.Height).SelectMany(y => Enumerable.Range(0, grid.Width).Select(x => new Point(x, y)))
+                .First(p => grid.HitTest(p).Type == DataGrid.HitTestType.ColumnHeader && grid.HitTest(p).Column == column);
+            var click = new MouseEventArgs(MouseButtons.Left, 1, header.X, header.Y, 0);
+            typeof(DataGrid).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { click });
+        }
+
+        [Fact]
         public void GridViewControlPagesThroughAView()
         {
             var ids = new List<Guid>();
             CrmService service = ServiceWithAccounts(55, ids);
-            var form = new Form();
-            var grid = new CrmViewControl();
+            var form = new Form { Width = 800 };
+            var grid = new CrmViewControl { Dock = DockStyle.Fill };
             form.Controls.Add(grid);
             form.Show();
 
@@ -226,6 +256,10 @@ namespace Ralviro.Tests
             Assert.Equal("Account 50", grid[0, 0]);
             Assert.False(grid.HasNextPage);
             Assert.True(grid.HasPrevPage);
+            ClickHeader(grid, 2);
+            grid.CurrentRowIndex = 3;
+            Assert.Equal(grid[3, 0], grid.SelectedEntity.DisplayName);
+            Assert.Equal(grid[3, 0], grid.SelectedEntities.Cast<CrmFetchEntity>().Single().DisplayName);
             form.Close();
         }
 

@@ -42,6 +42,13 @@ namespace Ralviro.Crm.WinControls
 
 		private void _listView_ColumnClick(object sender, ColumnClickEventArgs e)
 		{
+			// Only the comparer of the list's current view sorts; those of earlier views ignore
+			// clicks.
+			if (_listView.ListViewItemSorter != this)
+			{
+				return;
+			}
+
 			// Clicking the same column again flips direction; a new column keeps the current
 			// direction rather than resetting to ascending.
 			if (e.Column == _sortColumn)
@@ -105,13 +112,11 @@ namespace Ralviro.Crm.WinControls
 						double d4 = 0;
 						if (!String.IsNullOrEmpty(s1))
 						{
-							// Signs and exponents are not allowed by these styles, so "-5" fails
-							// to parse and the pair compares as equal.
-							d3 = double.Parse(s1, NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands);
+							d3 = double.Parse(s1, NumberStyles.Number);
 						}
 						if (!String.IsNullOrEmpty(s2))
 						{
-							d4 = double.Parse(s2, NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands);
+							d4 = double.Parse(s2, NumberStyles.Number);
 						}
 						// Math.Sign keeps the result at -1, 0 or 1; for example 3.5 - 10 gives -1.
 						return _sortAscending * Math.Sign(d3 - d4);
@@ -120,11 +125,11 @@ namespace Ralviro.Crm.WinControls
 						decimal m2 = 0;
 						if (!String.IsNullOrEmpty(s1))
 						{
-							m1 = decimal.Parse(s1, NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowCurrencySymbol);
+							m1 = decimal.Parse(s1, NumberStyles.Currency);
 						}
 						if (!String.IsNullOrEmpty(s2))
 						{
-							m2 = decimal.Parse(s2, NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowCurrencySymbol);
+							m2 = decimal.Parse(s2, NumberStyles.Currency);
 						}
 						return _sortAscending * Math.Sign(m1 - m2);
 					default:

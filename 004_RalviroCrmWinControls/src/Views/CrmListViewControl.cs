@@ -54,8 +54,8 @@ namespace Ralviro.Crm.WinControls.Views
 			_entityMetadata = entityMetadata;
 			_view = view;
 
-			// The comparer subscribes to ColumnClick, so calling SetView repeatedly leaves each
-			// earlier comparer handling clicks as well.
+			// The comparer subscribes to ColumnClick; an earlier view's comparer ignores clicks once
+			// it is no longer the sorter.
 			this.ListViewItemSorter = new CrmListViewItemComparer(this, view, entityMetadata);
 			
 

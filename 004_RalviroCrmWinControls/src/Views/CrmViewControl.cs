@@ -188,7 +188,7 @@ namespace Ralviro.Crm.WinControls.Views
     [Browsable(false)]
     public CrmFetchEntity SelectedEntity
     {
-      // Maps the current grid row to the fetched record by index and returns null when no valid
+      // Maps the current grid row to the fetched record it shows and returns null when no valid
       // row is current.
       get 
       {
@@ -198,7 +198,7 @@ namespace Ralviro.Crm.WinControls.Views
           rowIndex >= _displayedEntities.Count)
           return null;
         else
-          return _displayedEntities[rowIndex]; 
+          return EntityAt(rowIndex); 
       }
     }
 
@@ -212,13 +212,23 @@ namespace Ralviro.Crm.WinControls.Views
         for (int i = 0; _displayedEntities != null && i < _displayedEntities.Count; i ++)
         {
           if (this.IsSelected(i))
-            selected.Add(_displayedEntities[i]); 
+            selected.Add(EntityAt(i)); 
         }
         return selected;
       }
     }
 
     #endregion
+
+    /// <summary>
+    /// Returns the fetched record shown in a grid row, found through the table row that the grid
+    /// row is bound to, so it stays right after the grid is sorted.
+    /// </summary>
+    private CrmFetchEntity EntityAt(int rowIndex)
+    {
+      CurrencyManager rows = (CurrencyManager)BindingContext[DataSource, DataMember];
+      return _displayedEntities[_dataSet.Tables[0].Rows.IndexOf(((DataRowView)rows.List[rowIndex]).Row)];
+    }
 
     private void SelectEntireRow(int row)
     {

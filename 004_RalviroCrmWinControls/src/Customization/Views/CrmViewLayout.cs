@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Xml;
@@ -14,11 +13,6 @@ namespace Ralviro.Crm.Customization.Views
 
 		public CrmViewLayout(string layoutXml)
 		{
-			if (layoutXml == null)
-			{
-				throw new ArgumentNullException("layoutXml");
-			}
-
 			XmlDocument doc = new XmlDocument();
 			doc.XmlResolver = null;
 			doc.LoadXml(layoutXml);
