@@ -1,6 +1,7 @@
-// Stand-in for the CRM server's data web service proxy: it keeps the records that Create hands it,
-// as the server would store them, and answers Fetch from them in the server's result format. It
-// reads the fetched entity, its attributes, count and page, and evaluates no filters or orders.
+// Stand-in for the CRM server's data web service proxy: it keeps a copy of each record as Create
+// sends it, as the server would store it, and answers Fetch from them in the server's result
+// format. It reads the fetched entity, its attributes, count and page, and evaluates no filters or
+// orders.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -8,16 +9,21 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
+using System.Xml.Serialization;
 
 namespace Ralviro.Crm.Services.CrmData3
 {
     public class CrmService
     {
+        private static readonly XmlSerializer Serializer = new XmlSerializer(typeof(DynamicEntity),
+            typeof(Property).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(Property))).ToArray());
         private readonly List<DynamicEntity> _records = new List<DynamicEntity>();
 
         public void Create(DynamicEntity entity)
         {
-            _records.Add(entity);
+            var sent = new StringWriter();
+            Serializer.Serialize(sent, entity);
+            _records.Add((DynamicEntity)Serializer.Deserialize(new StringReader(sent.ToString())));
         }
 
         public string Fetch(string fetchXml)

@@ -101,12 +101,17 @@ namespace Ralviro.Tests
                     new CrmDecimalProperty { Name = "rating" },
                     new StatusProperty { Name = "statuscode" },
                     new LookupProperty { Name = "parentid" },
+                    new StringProperty { Name = "owneridname" },
+                    new EntityNameReferenceProperty { Name = "objecttypecode" },
                 }
             };
 
             var record = new CrmDynamicEntity(_metadata, entity);
 
             Assert.All(record.Fields.Values, field => Assert.False(field.IsModified, field.Name));
+            Assert.False(record.IsModified);
+            record["owneridname"] = "";
+            record["objecttypecode"] = null;
             Assert.False(record.IsModified);
         }
 
@@ -167,8 +172,7 @@ namespace Ralviro.Tests
             Assert.Throws<CrmPropertyException>(() => record["industrycode"] = "Mining");
             Assert.Throws<CrmPropertyException>(() => record["objecttypecode"] = "lead");
             Assert.Throws<CrmPropertyException>(() => record["parentid"] = new Lookup { Value = ParentId, type = "lead" });
-            Assert.Throws<CrmPropertyException>(() => record["ownerid"] = new Owner { Value = UserId, type = "account" });
-            Assert.Throws<CrmPropertyException>(() => record["customerid"] = new Customer { Value = UserId, type = "systemuser" });
+            Assert.Throws<CrmPropertyException>(() => record["createdon"] = 19850714);
             Assert.Throws<CrmPropertyException>(() => record["statecode"] = "Inactive");
             Assert.Throws<CrmPropertyException>(() => record["statuscode"] = 2);
             Assert.Throws<CrmMetadataNotFoundException>(() => record["nosuchattribute"] = 1);

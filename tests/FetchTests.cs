@@ -66,6 +66,7 @@ namespace Ralviro.Tests
                 filter.Conditions.Add(Condition("b", FetchConditionOperator.Equal, true));
                 filter.Conditions.Add(Condition("c", FetchConditionOperator.On, new DateTime(2024, 3, 5, 14, 30, 0)));
                 filter.Conditions.Add(Condition("d", FetchConditionOperator.In, 7));
+                filter.Conditions.Add(Condition("e", FetchConditionOperator.Equal, 7.25));
                 var entity = new FetchEntity("account") { Filter = filter };
 
                 string xml = new FetchStatement { Entity = entity }.ToString();
@@ -74,6 +75,7 @@ namespace Ralviro.Tests
                 Assert.Contains("<condition attribute=\"b\" operator=\"eq\" value=\"1\" />", xml);
                 Assert.Contains("<condition attribute=\"c\" operator=\"on\" value=\"2024-03-05T14:30:00\" />", xml);
                 Assert.Contains("<condition attribute=\"d\" operator=\"in\"><value>7</value></condition>", xml);
+                Assert.Contains("<condition attribute=\"e\" operator=\"eq\" value=\"7.25\" />", xml);
             }
             finally
             {

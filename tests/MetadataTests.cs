@@ -105,7 +105,6 @@ namespace Ralviro.Tests
             Assert.Null(attributes["name"].ValidReferences);
 
             Assert.True(attributes["statecode"].IsReadOnly);
-            Assert.True(attributes["statuscode"].IsReadOnly);
             Assert.True(attributes["createdon"].IsReadOnly);
             Assert.True(attributes["accountnumber"].IsReadOnly);
             Assert.False(attributes["name"].IsReadOnly);

@@ -196,9 +196,7 @@ namespace Ralviro.Crm.DynamicEntity
             }
 
             DateTime dt;
-            // The cast throws InvalidCastException for anything that is neither a DateTime nor a
-            // string, so UnsupportedType is reached only for strings that fail to parse.
-            if (DateTime.TryParse((string)value, out dt))
+            if (DateTime.TryParse(value as string, out dt))
             {
                 result = dt;
                 return null;

@@ -131,9 +131,8 @@ namespace Ralviro.Crm.DynamicEntity
     {
       get
       {
-        // This is an ordinal string comparison, so a null initial value against a cleared ""
-        // counts as modified.
-        return _initialValue != TypedValue;
+        // This is an ordinal string comparison in which null and a cleared "" are alike.
+        return (_initialValue ?? String.Empty) != (TypedValue ?? String.Empty);
       }
     }
 

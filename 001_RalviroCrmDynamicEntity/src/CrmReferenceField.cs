@@ -33,10 +33,14 @@ namespace Ralviro.Crm.DynamicEntity
     /// <summary>
     /// Copies a reference into a new object of its type, or returns null for null.
     /// </summary>
+    /// <param name="reference">The reference to copy.</param>
+    /// <returns>The copy, or null.</returns>
     internal static T Copy<T>(T reference) where T : CrmReference, new()
     {
       if (reference == null)
+      {
         return null;
+      }
       var copy = new T();
       SetReference(copy, reference);
       return copy;

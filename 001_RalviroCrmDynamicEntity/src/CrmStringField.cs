@@ -87,8 +87,7 @@ namespace Ralviro.Crm.DynamicEntity
           throw exception;
         }
 
-        // Clearing stores "" rather than null, so a property loaded as null and then cleared
-        // counts as modified.
+        // Clearing stores "" rather than null; IsModified treats null and "" alike.
         _property.Value = (result == null) ? String.Empty : result; 
       }
     }
@@ -111,7 +110,7 @@ namespace Ralviro.Crm.DynamicEntity
     {
       get
       {
-        return _initialValue != TypedValue;
+        return (_initialValue ?? String.Empty) != (TypedValue ?? String.Empty);
       }
     }
 

@@ -370,6 +370,10 @@ namespace Ralviro.Crm.Fetch
 			{
 				return ((float) o).ToString(NumberFormatInfo.InvariantInfo);
 			}
+			if (o is double)
+			{
+				return ((double) o).ToString(NumberFormatInfo.InvariantInfo);
+			}
 			if (o is Int32)
 			{
 				return o.ToString();

@@ -62,7 +62,8 @@ namespace Ralviro.Crm.Fetch
 	}
 
 	/// <summary>
-	/// How the conditions in one filter combine: all must hold, or any one.
+	/// How the conditions in one filter combine: all must hold, or any one. And is the default
+	/// and is written without a type attribute.
 	/// </summary>
 	public enum FetchFilterType
 	{
