@@ -70,7 +70,7 @@ namespace Ralviro.Crm.Services.CrmData3
         private static void WriteValue(XmlWriter writer, Property property)
         {
             object value = Field(property, "Value");
-            if (value == null || true.Equals(Field(value, "IsNull")) || true.Equals(Field(value, "IsNullSpecified")))
+            if (value == null || true.Equals(Field(value, "IsNull")))
                 return;
             var reference = value as CrmReference;
             var dateTime = value as CrmDateTime;

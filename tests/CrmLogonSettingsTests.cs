@@ -42,9 +42,14 @@ namespace Ralviro.Tests
                 Assert.Equal("corp", la.Domain);
                 Assert.Equal("secret", la.Password);
                 Assert.Equal(string.Empty, loaded[second].Password);
+                Assert.Equal(string.Empty, root.OpenSubKey(second).GetValue("Password"));
                 Assert.Equal(second, loaded.CurrentProfile.Name);
                 Assert.Null(loaded["no such profile"]);
                 Assert.EndsWith(Path.Combine("crm1", "metadata.cache"), la.CrmMetadataCacheFile);
+
+                loaded.CurrentProfile = new CrmLogonSettings();
+                Assert.Equal(string.Empty, loaded.CurrentProfile.Name);
+                Assert.Throws<InvalidOperationException>(() => loaded.CurrentProfile.Save());
             }
             finally
             {

@@ -38,7 +38,8 @@ namespace Ralviro.Tests
                     new StringProperty { Name = "name", Value = "Contoso" },
                     new CrmNumberProperty { Name = "numberofemployees", Value = new CrmNumber { Value = 50 } },
                     new CrmMoneyProperty { Name = "revenue", Value = new CrmMoney { Value = 1234.5m } },
-                    new CrmDecimalProperty { Name = "rating", Value = new CrmDecimal { Value = 4.256m } },
+                    // rating and uniqueid send IsNull (false) explicitly, as IsNullSpecified says.
+                    new CrmDecimalProperty { Name = "rating", Value = new CrmDecimal { Value = 4.256m, IsNullSpecified = true } },
                     new CrmFloatProperty { Name = "share", Value = new CrmFloat { Value = 12.5f } },
                     new PicklistProperty { Name = "industrycode", Value = new Picklist { Value = 2 } },
                     new CrmBooleanProperty { Name = "donotemail", Value = new CrmBoolean { Value = true } },
@@ -48,7 +49,7 @@ namespace Ralviro.Tests
                     new LookupProperty { Name = "parentid", Value = new Lookup { Value = ParentId, name = "Parent Co", type = "account" } },
                     new OwnerProperty { Name = "ownerid", Value = new Owner { Value = UserId, name = "Jane Doe", type = "systemuser" } },
                     new CustomerProperty { Name = "customerid", Value = new Customer { Value = ParentId, name = "Parent Co", type = "account" } },
-                    new UniqueIdentifierProperty { Name = "uniqueid", Value = new UniqueIdentifier { Value = AccountId } },
+                    new UniqueIdentifierProperty { Name = "uniqueid", Value = new UniqueIdentifier { Value = AccountId, IsNullSpecified = true } },
                     new EntityNameReferenceProperty { Name = "objecttypecode", Value = new EntityNameReference { Value = "contact" } },
                     new DynamicEntityArrayProperty { Name = "partners", Value = new[] { Contact("Ann"), Contact("Bob") } },
                 }

@@ -62,6 +62,9 @@ namespace Ralviro.Tests
                 Assert.Null(helper.GetInt("none"));
                 Assert.Null(helper.GetGuid("none"));
                 Assert.Null(helper.GetGuid("cleared"));
+                helper.SetInt("count", 5);
+                helper.SetInt("count", null);
+                Assert.Null(helper.GetInt("count"));
                 Assert.True(helper.GetBool("none", true));
                 Assert.False(helper.GetBool("none", false));
 

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Net;
+using System.Web.Services.Protocols;
 using System.Windows.Forms;
 using Ralviro.WinForms;
 using Xunit;
@@ -92,6 +93,14 @@ namespace Ralviro.Tests
             Assert.True(detailsVisible);
             Assert.Equal(exception.ToString(), details);
             Assert.Equal(collapsed, collapsedAgain);
+
+            WhenShown<ExceptionBox>(form =>
+            {
+                message = Find<Label>(form, "labelMessage").Text;
+                Find<Button>(form, "buttonOk").PerformClick();
+            });
+            ExceptionBox.Show(owner, new SoapException("Fault without detail", SoapException.ClientFaultCode));
+            Assert.Equal("Fault without detail\r\n:Details: ", message);
         }
 
         private class ClickableListView : ListView

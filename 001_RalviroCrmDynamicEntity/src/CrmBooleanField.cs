@@ -86,12 +86,11 @@ namespace Ralviro.Crm.DynamicEntity
         {
             get 
             {
-                // Either flag counts as null, so the setter must clear both IsNull and
-                // IsNullSpecified to make a value visible.
+                // Only IsNull counts; IsNullSpecified just says whether that flag is sent, so a
+                // value loaded with IsNull false and IsNullSpecified set stays visible.
                 return _property is null 
                     || _property.Value is null 
-                    || _property.Value.IsNull
-                    || _property.Value.IsNullSpecified;
+                    || _property.Value.IsNull;
             }
         }
 
@@ -121,8 +120,7 @@ namespace Ralviro.Crm.DynamicEntity
                 }
                 else
                 {
-                    // Both flags are cleared together because IsNull treats either one alone as
-                    // null.
+                    // Both flags are cleared together, so IsNull is no longer sent.
                     _property.Value.IsNull = false;
                     _property.Value.IsNullSpecified = false;
                     _property.Value.Value = x.Value;

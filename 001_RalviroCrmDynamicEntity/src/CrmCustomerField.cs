@@ -70,8 +70,7 @@ namespace Ralviro.Crm.DynamicEntity
             {
                 return _property is null 
                     || _property.Value is null
-                    || _property.Value.IsNull 
-                    || _property.Value.IsNullSpecified;
+                    || _property.Value.IsNull;
             }
         }
 

@@ -167,8 +167,7 @@ namespace Ralviro.Crm.DynamicEntity
         public abstract string FormattedValue { get; }
 
         /// <summary>
-        /// Null fields fall back to reference identity, so two equal null fields can hash
-        /// differently.
+        /// Null fields hash by their name, so two equal null fields hash alike.
         /// </summary>
         public override int GetHashCode()
         {
@@ -176,7 +175,7 @@ namespace Ralviro.Crm.DynamicEntity
             if (value != null)
                 return value.GetHashCode();
             else
-                return base.GetHashCode();
+                return this.Name.GetHashCode();
         }
 
         public override string ToString()

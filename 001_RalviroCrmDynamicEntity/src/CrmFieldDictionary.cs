@@ -70,9 +70,8 @@ namespace Ralviro.Crm.DynamicEntity
         throw new ArgumentNullException("property");
       }
 
-      // The indexer of the Dictionary throws KeyNotFoundException for an unknown name, so the null
-      // check below only catches an entry stored as null.
-      var metadata = ((Dictionary<string, CrmAttributeMetadata>)_entity.Metadata.Attributes)[property.Name];
+      // TryGetValue leaves the metadata null for an unknown name, which the check below reports.
+      ((Dictionary<string, CrmAttributeMetadata>)_entity.Metadata.Attributes).TryGetValue(property.Name, out var metadata);
 
       if (metadata == null)
       {

@@ -86,8 +86,7 @@ namespace Ralviro.Crm.DynamicEntity
       {
         return (_property == null) ||
                (_property.Value == null) ||
-               _property.Value.IsNull ||
-               _property.Value.IsNullSpecified;
+               _property.Value.IsNull;
       }
     }
 

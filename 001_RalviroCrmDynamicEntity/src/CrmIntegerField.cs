@@ -90,12 +90,11 @@ namespace Ralviro.Crm.DynamicEntity
     {
       get
       {
-        // IsNullSpecified alone also counts as null, matching how the setter always sets both
-        // flags together.
+        // Only IsNull counts; IsNullSpecified just says whether that flag is sent, so a value
+        // loaded with IsNull false and IsNullSpecified set stays visible.
         return (_property == null) ||
                (_property.Value == null) ||
-               _property.Value.IsNull ||
-               _property.Value.IsNullSpecified;
+               _property.Value.IsNull;
       }
     }
 
@@ -122,7 +121,7 @@ namespace Ralviro.Crm.DynamicEntity
           throw exception;
         }
 
-        // Both null flags are set or cleared as a pair; clearing only one would keep IsNull true.
+        // Both null flags are set or cleared as a pair, so IsNull is sent only for null.
         if (result == null)
         {
           _property.Value.IsNull = true;

@@ -39,7 +39,7 @@ namespace Ralviro.Crm.DynamicEntity
 
         public override bool IsNull
         {
-            get { return _property == null || _property.Value == null || _property.Value.IsNull || _property.Value.IsNullSpecified; }
+            get { return _property == null || _property.Value == null || _property.Value.IsNull; }
         }
 
         public override object UntypedValue

@@ -47,9 +47,9 @@ namespace Ralviro.Crm.DynamicEntity
 
         public override bool IsNull
         {
-            // Either flag marks the value as null, so the setter must clear both to make a value
-            // visible.
-            get { return _property == null || _property.Value == null || _property.Value.IsNull || _property.Value.IsNullSpecified; }
+            // IsNull marks the value as null; IsNullSpecified only says whether that flag is
+            // sent.
+            get { return _property == null || _property.Value == null || _property.Value.IsNull; }
         }
 
         public override object UntypedValue

@@ -17,9 +17,9 @@ namespace Ralviro.Crm.DynamicEntity
     /// <param name="typedValue">The untypedValue.</param>
     internal static void SetReference(CrmReference reference, CrmReference typedValue)
     {
-      // Any of a null reference, IsNull or IsNullSpecified counts as null, so a reference that
-      // only has IsNullSpecified set is cleared here too.
-      var isNull = (typedValue == null) || typedValue.IsNull || typedValue.IsNullSpecified;
+      // A null reference or IsNull counts as null; IsNullSpecified only says whether IsNull is
+      // sent, so a reference with IsNull false keeps its value.
+      var isNull = (typedValue == null) || typedValue.IsNull;
 
       reference.IsNull = isNull;
       reference.IsNullSpecified = isNull;

@@ -41,9 +41,9 @@ namespace Ralviro.Crm.DynamicEntity
 
         public override bool IsNull
         {
-            // Either null flag marks the value as null; the setter clears both when storing a
-            // Guid.
-            get { return _property == null || _property.Value == null || _property.Value.IsNull || _property.Value.IsNullSpecified; }
+            // IsNull marks the value as null; IsNullSpecified only says whether that flag is
+            // sent.
+            get { return _property == null || _property.Value == null || _property.Value.IsNull; }
         }
 
         public override object UntypedValue

@@ -1,3 +1,4 @@
+using System;
 using System.Text;
 using Ralviro.Registry;
 using System.IO;
@@ -32,17 +33,21 @@ namespace Ralviro.Crm.Tools
 
         public void Save()
         {
+            if (_regHelper == null)
+                throw new InvalidOperationException("The profile has no registry key; create it with CrmLogonSettingsCollection.Create.");
             _regHelper.SetString("CRM Server", _crmServer);
             _regHelper.SetString("UserName", _userName);
             _regHelper.SetString("Domain", _domain);
             _regHelper.SetBool("SavePassword", _isPasswordSaved);
             _regHelper.SetBool("UseSecureConnection", _useSecureConnection);
-            _regHelper.SetString("Password", _password);
+            // The password is written only when it is to be saved; otherwise an earlier one is cleared.
+            _regHelper.SetString("Password", _isPasswordSaved ? _password : string.Empty);
         }
 
         public string Name
         {
-            get { return _regHelper.Name; }
+            // A profile made with the parameterless constructor has no registry key and no name.
+            get { return _regHelper != null ? _regHelper.Name : string.Empty; }
         }
 
         public string CrmServer { get { return _crmServer; } set { _crmServer = value; } }

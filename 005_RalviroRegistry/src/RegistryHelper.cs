@@ -96,7 +96,12 @@ namespace Ralviro.Registry
 
 		public void SetInt( string name, int? value )
 		{
-			Root.SetValue( name, value );
+			// Null removes the value, which GetInt then reads as null.
+			if( value == null ) {
+				Root.DeleteValue( name, false );
+			} else {
+				Root.SetValue( name, value );
+			}
 		}
 
 

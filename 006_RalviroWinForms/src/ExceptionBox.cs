@@ -33,6 +33,7 @@ namespace Ralviro.WinForms
         {
             ExceptionBox eform = new ExceptionBox(owner, exception, headerText);
             eform.ShowDialog(owner);
+            eform.Dispose();
         }
 
         private ExceptionBox(Form owner, Exception exception, String headerText)
@@ -51,9 +52,9 @@ namespace Ralviro.WinForms
             String message = exception.Message;
             if (exception is SoapException)
             {
-                // SOAP faults append the fault's detail XML and web exceptions append their
-                // status, so the visible message carries them.
-                message += "\r\n:Details: " + (exception as SoapException).Detail.InnerXml;
+                // SOAP faults append the fault's detail XML (empty for a fault without detail) and
+                // web exceptions append their status, so the visible message carries them.
+                message += "\r\n:Details: " + (exception as SoapException).Detail?.InnerXml;
             }
             else if (exception is WebException)
             {
@@ -62,6 +63,7 @@ namespace Ralviro.WinForms
 
             Graphics gfx = this.CreateGraphics();
             SizeF size = gfx.MeasureString(message, labelMessage.Font, labelMessage.Width);
+            gfx.Dispose();
 
             // Same rounding as the input dialog: 37 becomes 40, giving a label 56 tall. The
             // offsets below subtract 24, so a 24-pixel label leaves the details controls at 112

@@ -25,10 +25,12 @@ namespace Ralviro.WinForms
         {
             InputBox ibox = new InputBox(owner, title, message, defaultValue);
             DialogResult dialogResult = ibox.ShowDialog(owner);
+            String text = ibox.textBox1.Text;
+            ibox.Dispose();
 
             // Null means OK was not the result. An empty string is a possible OK result only if
             // the text never changed.
-            return (dialogResult == DialogResult.OK) ? ibox.textBox1.Text : null;
+            return (dialogResult == DialogResult.OK) ? text : null;
         }
 
         private InputBox(Form owner, String title, String message, String defaultValue)
@@ -41,6 +43,7 @@ namespace Ralviro.WinForms
 
             Graphics gfx = this.CreateGraphics();
             SizeF size = gfx.MeasureString(message, labelMessage.Font, labelMessage.Width);
+            gfx.Dispose();
 
             // Adds 8 to the measured height, then rounds down to a multiple of 8. For example, 37
             // gives 45, which becomes 40, so the label is 56 tall and the form grows by 40.

@@ -95,12 +95,12 @@ namespace Ralviro.WinForms
             {
                 foreach (ColumnHeader column in _listView.Columns)
                 {
-                    if (column.DisplayIndex != _sortColumn)
+                    if (column.Index != _sortColumn)
                     {
                         column.ImageKey = null;
                     }
                     else
-                        if (column.DisplayIndex == _sortColumn)
+                        if (column.Index == _sortColumn)
                         {
                             column.ImageKey = (_sortAscending == 1) ? HeaderSortImageKeyAscending : HeaderSortImageKeyDescending;
                         }
