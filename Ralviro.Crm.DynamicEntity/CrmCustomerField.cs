@@ -128,20 +128,20 @@ namespace Ralviro.Crm.DynamicEntity
         {
             get
             {
-                var a = TypedValue;
+                var current = TypedValue;
 
                 // Null to non-null, or non-null to null, counts as a change.
-                if (a is null && _initialValue != null)
+                if (current is null && _initialValue != null)
                     return true;
 
-                if (a != null && _initialValue is null)
+                if (current != null && _initialValue is null)
                     return true;
 
-                if (a is null && _initialValue is null)
+                if (current is null && _initialValue is null)
                     return false;
 
                 // Compares the entity type and the key value; the display name is not compared.
-                return a.type != _initialValue.type || a.Value != _initialValue.Value;
+                return current.type != _initialValue.type || current.Value != _initialValue.Value;
             }
         }
 

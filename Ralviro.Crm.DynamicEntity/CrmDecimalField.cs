@@ -180,42 +180,42 @@ namespace Ralviro.Crm.DynamicEntity
                 return null;
             }
 
-            decimal? y = null;
+            decimal? typed = null;
 
             if (value is decimal?)
             {
-                y = (decimal?)value;
+                typed = (decimal?)value;
             }
             else
             {
-                decimal x;
+                decimal decimalValue;
                 // Parses with the current culture, so "1,5" and "1.5" can give different results
                 // depending on the locale.
-                if (decimal.TryParse(value.ToString(), out x))
+                if (decimal.TryParse(value.ToString(), out decimalValue))
                 {
-                    y = x;
+                    typed = decimalValue;
                 }
             }
 
-            if (y is null)
+            if (typed is null)
             {
                 return CrmPropertyException.UnsupportedType(this, value);
             }
 
             // Range checks run only after a value is parsed; a null bound makes the comparison
             // false and lets the value through.
-            if (y < TypedMetadata.MinValue)
+            if (typed < TypedMetadata.MinValue)
             {
                 // The error shows the caller's original input, not the parsed decimal.
                 return CrmPropertyException.BelowMinValue(this, value, TypedMetadata.MinValue);
             }
 
-            if (y > TypedMetadata.MaxValue)
+            if (typed > TypedMetadata.MaxValue)
             {
                 return CrmPropertyException.ExceedsMaxValue(this, value, TypedMetadata.MaxValue);
             }
 
-            result = y;
+            result = typed;
             return null;
         }
 

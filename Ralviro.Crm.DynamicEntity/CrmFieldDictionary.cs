@@ -71,7 +71,7 @@ namespace Ralviro.Crm.DynamicEntity
       }
 
       // TryGetValue leaves the metadata null for an unknown name, which the check below reports.
-      ((Dictionary<string, CrmAttributeMetadata>)_entity.Metadata.Attributes).TryGetValue(property.Name, out var metadata);
+      _entity.Metadata.Attributes.TryGetValue(property.Name, out var metadata);
 
       if (metadata == null)
       {

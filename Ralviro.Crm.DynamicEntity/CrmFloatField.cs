@@ -176,8 +176,7 @@ namespace Ralviro.Crm.DynamicEntity
     public override CrmPropertyException CheckValue(object value)
     {
       float? result;
-      var exception = TryParse(value, out result);
-      return exception;
+      return TryParse(value, out result);
     }
 
     #endregion

@@ -183,8 +183,7 @@ namespace Ralviro.Crm.DynamicEntity
     public override CrmPropertyException CheckValue(object value)
     {
       int? result;
-      var exception = TryParse(value, out result);
-      return exception;
+      return TryParse(value, out result);
     }
 
     #endregion

@@ -167,8 +167,7 @@ namespace Ralviro.Crm.DynamicEntity
     public override CrmPropertyException CheckValue(object value)
     {
       CrmReference result;
-      var exception = TryParse(value, out result);
-      return exception;
+      return TryParse(value, out result);
     }
 
     #endregion

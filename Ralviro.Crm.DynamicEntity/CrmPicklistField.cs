@@ -167,15 +167,15 @@ namespace Ralviro.Crm.DynamicEntity
                 if (this.IsNull)
                     return null;
 
-                int tv = this.TypedValue.Value;
+                int typedValue = this.TypedValue.Value;
                 foreach (Option option in this.TypedMetadata.Options)
                 {
-                    if (option.OptionValue == tv)
+                    if (option.OptionValue == typedValue)
                         return option.Description;
                 }
 
                 // A stored value with no matching option is shown as its number.
-                return tv.ToString();
+                return typedValue.ToString();
             }
         }
 

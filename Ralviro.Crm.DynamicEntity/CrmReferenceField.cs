@@ -13,8 +13,8 @@ namespace Ralviro.Crm.DynamicEntity
     /// <summary>
     /// Sets the reference.
     /// </summary>
-    /// <param name="reference">The reference to untypedValue.</param>
-    /// <param name="typedValue">The untypedValue.</param>
+    /// <param name="reference">The reference to set.</param>
+    /// <param name="typedValue">The value.</param>
     internal static void SetReference(CrmReference reference, CrmReference typedValue)
     {
       // A null reference or IsNull counts as null; IsNullSpecified only says whether IsNull is
@@ -47,10 +47,10 @@ namespace Ralviro.Crm.DynamicEntity
     }
 
     /// <summary>
-    /// Tries to parse the given untypedValue.
+    /// Tries to parse the given value.
     /// </summary>
     /// <param name="field">The field.</param>
-    /// <param name="value">The untypedValue.</param>
+    /// <param name="value">The value.</param>
     /// <param name="validTypes">The valid types.</param>
     /// <param name="result">The result.</param>
     /// <returns></returns>

@@ -172,17 +172,17 @@ namespace Ralviro.Crm.DynamicEntity
                 if (IsNull)
                     return null;
 
-                int f = TypedValue.Value;
+                int typedValue = TypedValue.Value;
 
                 // Looks up the option description that matches the numeric status.
                 foreach (StatusOption option in TypedMetadata.Options)
                 {
-                    if (option.OptionValue == f)
+                    if (option.OptionValue == typedValue)
                         return option.Description;
                 }
 
                 // When no option matches, the raw number is shown instead.
-                return f.ToString();
+                return typedValue.ToString();
             }
         }
     }

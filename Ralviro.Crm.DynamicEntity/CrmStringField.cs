@@ -128,8 +128,7 @@ namespace Ralviro.Crm.DynamicEntity
     public override CrmPropertyException CheckValue(object value)
     {
       string result;
-      var exception = TryParse(value, out result);
-      return exception;
+      return TryParse(value, out result);
     }
 
     #endregion
