@@ -9,8 +9,7 @@ namespace Ralviro.Crm.Tools
         {
             get
             {
-                string cacheDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Ralviro\Crm\Cache");
-                return cacheDir;
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Ralviro\Crm\Cache");
             }
         }
     }

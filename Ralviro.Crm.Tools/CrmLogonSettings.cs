@@ -71,14 +71,10 @@ namespace Ralviro.Crm.Tools
         {
             get
             {
-                string crmServerName = CrmServer;
-
-                string metadataCacheDir = Path.Combine(CrmCacheSettings.CommonApplicationDataPath, crmServerName);
+                string metadataCacheDir = Path.Combine(CrmCacheSettings.CommonApplicationDataPath, CrmServer);
 
                 // create cache filename
-                string metadataCacheFile = Path.Combine(metadataCacheDir, "metadata.cache");
-
-                return metadataCacheFile;
+                return Path.Combine(metadataCacheDir, "metadata.cache");
             }
         }
 

@@ -25,20 +25,20 @@ namespace Ralviro.Crm.Tools
             {
                 foreach (string profile in profiles)
                 {
-                    RegistryKey k = _root.OpenSubKey(profile, true);
-                    CrmLogonSettings s = new CrmLogonSettings(k);
-                    Add(s);
+                    RegistryKey key = _root.OpenSubKey(profile, true);
+                    CrmLogonSettings settings = new CrmLogonSettings(key);
+                    Add(settings);
 
-                    if (s.Name.Equals(lastProfileName, StringComparison.CurrentCultureIgnoreCase))
-                        _lastUsedProfile = s.Name;
+                    if (settings.Name.Equals(lastProfileName, StringComparison.CurrentCultureIgnoreCase))
+                        _lastUsedProfile = settings.Name;
                 }
             }
         }
 
         public CrmLogonSettings Create(string profile)
         {
-            RegistryKey k = _root.CreateSubKey(profile);
-            CrmLogonSettings settings = new CrmLogonSettings(k);
+            RegistryKey key = _root.CreateSubKey(profile);
+            CrmLogonSettings settings = new CrmLogonSettings(key);
             Add(settings);
 
             return settings;
@@ -48,10 +48,10 @@ namespace Ralviro.Crm.Tools
         {
             get
             {
-                foreach (CrmLogonSettings c in this)
+                foreach (CrmLogonSettings settings in this)
                 {
-                    if (c.Name.Equals(profile, StringComparison.CurrentCultureIgnoreCase))
-                        return c;
+                    if (settings.Name.Equals(profile, StringComparison.CurrentCultureIgnoreCase))
+                        return settings;
                 }
                 return null;
             }
@@ -79,8 +79,8 @@ namespace Ralviro.Crm.Tools
 
         public void SaveAll()
         {
-            foreach (CrmLogonSettings s in this)
-                s.Save();
+            foreach (CrmLogonSettings settings in this)
+                settings.Save();
         }
     }
 }
