@@ -108,18 +108,18 @@ namespace Ralviro.Crm.WinControls
 					case AttributeType.Decimal:
 					case AttributeType.Float:
 					case AttributeType.Integer:
-						double d3 = 0;
-						double d4 = 0;
+						double n1 = 0;
+						double n2 = 0;
 						if (!String.IsNullOrEmpty(s1))
 						{
-							d3 = double.Parse(s1, NumberStyles.Number);
+							n1 = double.Parse(s1, NumberStyles.Number);
 						}
 						if (!String.IsNullOrEmpty(s2))
 						{
-							d4 = double.Parse(s2, NumberStyles.Number);
+							n2 = double.Parse(s2, NumberStyles.Number);
 						}
 						// Math.Sign keeps the result at -1, 0 or 1; for example 3.5 - 10 gives -1.
-						return _sortAscending * Math.Sign(d3 - d4);
+						return _sortAscending * Math.Sign(n1 - n2);
 					case AttributeType.Money:
 						decimal m1 = 0;
 						decimal m2 = 0;
@@ -133,7 +133,7 @@ namespace Ralviro.Crm.WinControls
 						}
 						return _sortAscending * Math.Sign(m1 - m2);
 					default:
-						return _sortAscending * String.Compare(((ListViewItem)x).SubItems[_sortColumn].Text, ((ListViewItem)y).SubItems[_sortColumn].Text);
+						return _sortAscending * String.Compare(s1, s2);
 				}
 			}
 			catch

@@ -73,14 +73,14 @@ namespace Ralviro.Crm.WinControls.Views
 			foreach (CrmViewColumn column in _view.Layout.Columns)
 			{
 				// Every layout column must name an attribute present in the metadata.
-				CrmAttributeMetadata am = _entityMetadata.Attributes[column.AttributeName];
+				CrmAttributeMetadata attribute = _entityMetadata.Attributes[column.AttributeName];
 
 				ColumnHeader columnHeader = new ColumnHeader();
-				columnHeader.Name = "columnHeader" + am.Name;
-				columnHeader.Text = String.IsNullOrEmpty(am.DisplayName) ? am.Name : am.DisplayName;
+				columnHeader.Name = "columnHeader" + attribute.Name;
+				columnHeader.Text = String.IsNullOrEmpty(attribute.DisplayName) ? attribute.Name : attribute.DisplayName;
 				columnHeader.Width = column.Width;
 
-					if (am.IsNumeric)
+					if (attribute.IsNumeric)
 					{
 					columnHeader.TextAlign = HorizontalAlignment.Right;
 					}
