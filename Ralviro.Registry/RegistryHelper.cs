@@ -17,15 +17,15 @@ namespace Ralviro.Registry
 		}
 
 
-		public void NavigateToSubKey( string subkKeyName, bool writeable )
+		public void NavigateToSubKey( string subKeyName, bool writeable )
 		{
 			if( !writeable ) {
 				// OpenSubKey returns null when the key is absent, which Exists then reports; every
 				// getter and setter would throw NullReferenceException on that null.
-				_root = _root.OpenSubKey( subkKeyName );
+				_root = _root.OpenSubKey( subKeyName );
 			}
 			else {
-				_root = _root.CreateSubKey( subkKeyName );
+				_root = _root.CreateSubKey( subKeyName );
 			}
 		}
 

@@ -112,9 +112,9 @@ namespace Ralviro.WinForms
             _isNumeric = false;
             if (_numberColumns != null)
             {
-                foreach (Int32 columndNumber in _numberColumns)
+                foreach (Int32 columnNumber in _numberColumns)
                 {
-                    if (columndNumber == _sortColumn)
+                    if (columnNumber == _sortColumn)
                     {
                         _isNumeric = true;
                         break;
