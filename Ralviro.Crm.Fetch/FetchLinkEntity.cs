@@ -94,30 +94,30 @@ namespace Ralviro.Crm.Fetch
 
 		public static FetchLinkEntity FromXml( XmlNode node )
 		{
-			XmlAttribute name = node.Attributes[ "name" ];
+			XmlAttribute attribute = node.Attributes[ "name" ];
 			// A missing name throws XmlException, the same rule as for the top-level entity.
-			if ( name == null )
+			if ( attribute == null )
 				throw new XmlException( "The name attribute in missing in the entity node." );
 
-			FetchLinkEntity linkEntity = new FetchLinkEntity( name.Value );
+			FetchLinkEntity linkEntity = new FetchLinkEntity( attribute.Value );
 			linkEntity.PopulateFromXml( node );
 
-			name = node.Attributes[ "from" ];
-			if ( name != null )
-				linkEntity.From = name.Value;
+			attribute = node.Attributes[ "from" ];
+			if ( attribute != null )
+				linkEntity.From = attribute.Value;
 
-			name = node.Attributes[ "to" ];
-			if ( name != null )
-				linkEntity.To = name.Value;
+			attribute = node.Attributes[ "to" ];
+			if ( attribute != null )
+				linkEntity.To = attribute.Value;
 			
-			name = node.Attributes[ "alias" ];
-			if ( name != null )
-				linkEntity.Alias = name.Value;
+			attribute = node.Attributes[ "alias" ];
+			if ( attribute != null )
+				linkEntity.Alias = attribute.Value;
 
 			// A link-type value other than natural, inner or outer leaves LinkType at Default.
-			name = node.Attributes[ "link-type" ];
-			if ( name != null ) {
-				switch ( name.Value ) {
+			attribute = node.Attributes[ "link-type" ];
+			if ( attribute != null ) {
+				switch ( attribute.Value ) {
 				case "natural":
 					linkEntity.LinkType = FetchLinkType.Natural;
 					break;

@@ -120,25 +120,25 @@ namespace Ralviro.Crm.Fetch
 			if (doc.DocumentElement == null)
 				throw new XmlException( "The fetch element is missing." );
 
-			XmlAttribute node = doc.DocumentElement.Attributes[ "count" ];
-			if ( node != null )
-				stmt.PageCount = int.Parse( node.Value );
+			XmlAttribute attribute = doc.DocumentElement.Attributes[ "count" ];
+			if ( attribute != null )
+				stmt.PageCount = int.Parse( attribute.Value );
 
-			node = doc.DocumentElement.Attributes[ "page" ];
-			if ( node != null )
-				stmt.PageNumber = int.Parse( node.Value );
+			attribute = doc.DocumentElement.Attributes[ "page" ];
+			if ( attribute != null )
+				stmt.PageNumber = int.Parse( attribute.Value );
 
-			node = doc.DocumentElement.Attributes[ "aggregate" ];
-			if ( node != null ) 
-				stmt.Aggregate = bool.Parse( node.Value );
+			attribute = doc.DocumentElement.Attributes[ "aggregate" ];
+			if ( attribute != null ) 
+				stmt.Aggregate = bool.Parse( attribute.Value );
 
-			node = doc.DocumentElement.Attributes[ "distinct" ];
-			if ( node != null ) 
-				stmt.Distinct = bool.Parse( node.Value );
+			attribute = doc.DocumentElement.Attributes[ "distinct" ];
+			if ( attribute != null ) 
+				stmt.Distinct = bool.Parse( attribute.Value );
 
-			node = doc.DocumentElement.Attributes[ "paging-cookie" ];
-			if ( node != null )
-				stmt.PagingCookie = node.Value;
+			attribute = doc.DocumentElement.Attributes[ "paging-cookie" ];
+			if ( attribute != null )
+				stmt.PagingCookie = attribute.Value;
 
 			XmlNode entityNode = doc.DocumentElement.SelectSingleNode( "entity" );
 			if ( entityNode != null )
